@@ -411,6 +411,7 @@ using System.Data;
                     txtAmount.Value = "";
                     txtRemarks.Text = "";
                     ddlBankDisplayName.SelectedIndex = 0;
+                    ddlBankDisplayName_SelectedIndexChanged(ddlBankDisplayName, EventArgs.Empty);
                 }
                 catch (Exception ex)
                 {
