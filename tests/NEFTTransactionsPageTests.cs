@@ -41,13 +41,16 @@ public class NEFTTransactionsPageTests
 
     private static string Log() => File.ReadAllText(Path.Combine(Root, "src/App_Data/Logs/FT.log"));
 
-    private int StoredRows(string where = "")
+    private List<string> StoredRows()
     {
         using var connection = new MySqlConnection(Setting("name", "WebAdmin", "connectionString"));
         connection.Open();
-        var command = new MySqlCommand("SELECT COUNT(*) FROM tblNEFTTransactions WHERE sUserId = @user " + where, connection);
+        var command = new MySqlCommand("SELECT CONCAT_WS('|', nBankId, sTxnReferenceNo, nAmount, nStatus, sRemarks, nIsActive, sProduct) FROM tblNEFTTransactions WHERE sUserId = @user", connection);
         command.Parameters.AddWithValue("@user", user);
-        return Convert.ToInt32(command.ExecuteScalar());
+        using var reader = command.ExecuteReader();
+        var rows = new List<string>();
+        while (reader.Read()) rows.Add(reader.GetString(0));
+        return rows;
     }
 
     private string SubmitFromSecondBank(string amount, string reference)
@@ -106,7 +109,7 @@ public class NEFTTransactionsPageTests
     {
         string html = SubmitFromSecondBank("2500.75", "ab12CD34");
 
-        Assert.Equal(1, StoredRows("AND nBankId = 2 AND sTxnReferenceNo = 'AB12CD34' AND nAmount = 2500.75 AND sRemarks = 'paid from savings' AND sProduct = 'WAVE2'"));
+        Assert.Equal(["2|AB12CD34|2500.75|0|paid from savings|1|WAVE2"], StoredRows());
         Assert.Equal("Request submitted successfully", Value(html, "lblMessage"));
         Assert.Equal(Setting("key", "PG54", "value"), Value(html, "hdfldresponse"));
         Assert.Contains("sendResponse();", html);
@@ -127,7 +130,7 @@ public class NEFTTransactionsPageTests
         string html = SubmitFromSecondBank(amount, reference);
 
         Assert.Equal(message, Value(html, label));
-        Assert.Equal(0, StoredRows());
+        Assert.Empty(StoredRows());
     }
 
     [Fact]
