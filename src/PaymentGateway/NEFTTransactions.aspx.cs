@@ -124,6 +124,8 @@ using System.Data;
                                 }
                                 hdflduid.Value = Convert.ToString(nvQS["UserId"]).Trim();
                                 hdfldprd.Value = Convert.ToString(nvQS["Product"]).Trim();
+                                ViewState["UserId"] = hdflduid.Value;
+                                ViewState["Product"] = hdfldprd.Value;
                             }
                         }
                         if (!Page.IsPostBack)
@@ -270,8 +272,8 @@ using System.Data;
                         TxnReferenceNo = txttxnReference.Value.ToUpper();
                         Amount = Convert.ToDecimal(txtAmount.Value.ToUpper());
                         Remarks = txtRemarks.Text;
-                        LoginUserId = hdflduid.Value;
-                        Product = hdfldprd.Value;
+                        LoginUserId = Convert.ToString(ViewState["UserId"]);
+                        Product = Convert.ToString(ViewState["Product"]);
                         
                         SaveNEFTTransactions();
                         lblMessage.Text = "Request submitted successfully";
