@@ -53,13 +53,13 @@ public class NEFTTransactionsPageTests
         return rows;
     }
 
-    private string SubmitFromSecondBank(string amount, string reference)
+    private string SubmitFromSecondBank(string amount, string reference, string remarks = "paid from savings")
     {
         string url = Url + "?type=1&UserId=" + user + "&Product=WAVE2&GroupId=G1&SessionId=S1";
         string html = Client.GetStringAsync(url).Result;
         return PostBack(url, html, new Dictionary<string, string> {
             ["ddlBankDisplayName"] = BankOption(html, 1), ["txttxnReference"] = reference,
-            ["txtAmount"] = amount, ["txtRemarks"] = "paid from savings", ["btnSave"] = "Submit" });
+            ["txtAmount"] = amount, ["txtRemarks"] = remarks, ["btnSave"] = "Submit" });
     }
     #endregion  HELPERS
 
@@ -116,6 +116,16 @@ public class NEFTTransactionsPageTests
         Assert.Equal("", Value(html, "txtAmount"));
         Assert.Equal("", Value(html, "txttxnReference"));
         Assert.Equal("XXXXXXXXXX8901", Value(html, "lblAccountNo"));
+    }
+
+    [Fact]
+    public void SubmitThatIsNotStored_ShowsNoSuccess()
+    {
+        string html = SubmitFromSecondBank("100", "ab12", new string('x', 600));
+
+        Assert.Empty(StoredRows());
+        Assert.Equal("", Value(html, "lblMessage"));
+        Assert.DoesNotContain("sendResponse();", html);
     }
 
     [Theory]

@@ -312,6 +312,7 @@ using System.Data;
                 catch (Exception ex)
                 {
                     FT.GenericBL.ErrorLog.WriteLog("NEFTTransactions.aspx.cs", "SaveNEFTTransactions", FT.GenericBL.GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
+                    throw;
                 }
             }
 
