@@ -49,7 +49,7 @@ using System.Data;
                                     string encdata = Convert.ToString(Request.QueryString["enct"]);
                                     if (reqType == "1")
                                     {
-                                        string aa = string.Empty;
+                                        string decodedQuery = string.Empty;
                                         byte[] buffer = null;
                                         try
                                         {
@@ -61,10 +61,10 @@ using System.Data;
                                         }
                                         if (buffer != null)
                                         {
-                                            aa = Encoding.ASCII.GetString(buffer);
+                                            decodedQuery = Encoding.ASCII.GetString(buffer);
                                         }
-                                        aa = aa.Replace("&amp;", "&");
-                                        nvQS = HttpUtility.ParseQueryString(aa);
+                                        decodedQuery = decodedQuery.Replace("&amp;", "&");
+                                        nvQS = HttpUtility.ParseQueryString(decodedQuery);
                                      }
                                     else if (reqType == "2")
                                     {
