@@ -169,9 +169,7 @@ using System.Data;
                         {
                             btnSave.Enabled = true;
                             DataRow dr = dsCashIn.Tables[0].Rows[0];
-                            string bankDisplayName;
-                            bankDisplayName = Convert.ToString(dr["sBankName"]);
-                            lblBankMessage.Text = bankDisplayName;
+                            lblBankMessage.Text = Convert.ToString(dr["sBankName"]);
                             lblAccountNo.Text = GenericMethods.GetDataMaskValue(Convert.ToString(dr["sAccountNo"]),"A");
                             lblIFSCCode.Text = Convert.ToString(dr["sIFSC"]);
                             lblAccountType.Text = Convert.ToString(dr["sAccountType"]);
@@ -226,12 +224,7 @@ using System.Data;
                                 ddlBankDisplayName.DataValueField = "sNEFTDetails";
                                 ddlBankDisplayName.DataBind();
                                 ddlBankDisplayName.SelectedIndex = 0;
-                                ddlBankDisplayName.SelectedValue.ToString();
-                                string bankDisplayName;
-                                bankDisplayName = ddlBankDisplayName.SelectedValue;
-                                string bankName;
-                                bankName = bankDisplayName.Split('|')[1].ToString();
-                                lblBankMessage.Text = bankName;
+                                lblBankMessage.Text = ddlBankDisplayName.SelectedValue.Split('|')[1];
                                 lblAccountNo.Text = GenericMethods.GetDataMaskValue(Convert.ToString(ddlBankDisplayName.SelectedValue.Split('|')[2]), "A");
                                 lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3].ToString();
                                 lblAccountType.Text=ddlBankDisplayName.SelectedValue.Split('|')[4].ToString();
@@ -390,12 +383,7 @@ using System.Data;
             {
                 try
                 {
-                    ddlBankDisplayName.SelectedValue.ToString();
-                    string bankDisplayName;
-                    string bankName;
-                    bankDisplayName = ddlBankDisplayName.SelectedValue;
-                    bankName = bankDisplayName.Split('|')[1].ToString();
-                    lblBankMessage.Text = " " + bankName;
+                    lblBankMessage.Text = " " + ddlBankDisplayName.SelectedValue.Split('|')[1];
                     lblAccountNo.Text = GenericMethods.GetDataMaskValue(Convert.ToString(ddlBankDisplayName.SelectedValue.Split('|')[2]),"A");
                     lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3].ToString();
                     lblAccountType.Text = ddlBankDisplayName.SelectedValue.Split('|')[4].ToString();
