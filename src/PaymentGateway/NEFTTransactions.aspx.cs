@@ -225,9 +225,9 @@ using System.Data;
                                 ddlBankDisplayName.DataBind();
                                 ddlBankDisplayName.SelectedIndex = 0;
                                 lblBankMessage.Text = ddlBankDisplayName.SelectedValue.Split('|')[1];
-                                lblAccountNo.Text = GenericMethods.GetDataMaskValue(Convert.ToString(ddlBankDisplayName.SelectedValue.Split('|')[2]), "A");
-                                lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3].ToString();
-                                lblAccountType.Text=ddlBankDisplayName.SelectedValue.Split('|')[4].ToString();
+                                lblAccountNo.Text = GenericMethods.GetDataMaskValue(ddlBankDisplayName.SelectedValue.Split('|')[2], "A");
+                                lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3];
+                                lblAccountType.Text=ddlBankDisplayName.SelectedValue.Split('|')[4];
 
                         }
                     }
@@ -384,9 +384,9 @@ using System.Data;
                 try
                 {
                     lblBankMessage.Text = " " + ddlBankDisplayName.SelectedValue.Split('|')[1];
-                    lblAccountNo.Text = GenericMethods.GetDataMaskValue(Convert.ToString(ddlBankDisplayName.SelectedValue.Split('|')[2]),"A");
-                    lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3].ToString();
-                    lblAccountType.Text = ddlBankDisplayName.SelectedValue.Split('|')[4].ToString();
+                    lblAccountNo.Text = GenericMethods.GetDataMaskValue(ddlBankDisplayName.SelectedValue.Split('|')[2],"A");
+                    lblIFSCCode.Text = ddlBankDisplayName.SelectedValue.Split('|')[3];
+                    lblAccountType.Text = ddlBankDisplayName.SelectedValue.Split('|')[4];
                 }
                 catch (Exception ex)
                 {
